@@ -2,7 +2,6 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using FenleLia.Idioma;
 using FenleLia.Tunel;
 
 namespace FenleLia.Servicos;
@@ -17,6 +16,8 @@ public sealed class ErroDaApi(string codigo, string mensagem) : Exception(mensag
 public static class Api
 {
     private const string Plataforma = "macos";
+
+    private static Textos Textos => Idioma.Textos;
 
     /// <summary>
     /// A single shared client serves every call, so the 30-second timeout applies to each request,

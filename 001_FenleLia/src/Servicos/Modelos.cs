@@ -22,6 +22,31 @@ namespace FenleLia.Servicos
         int Total,
         List<PaisComCidades> Paises);
 
+    /// <summary>
+    /// A conta como a API a mostra: o e-mail, o plano (null sem assinatura), os aparelhos e o
+    /// limite deles, e se a conta pode conectar.
+    /// </summary>
+    public sealed record Painel(
+        string Email,
+        Plano? Plano,
+        List<Aparelho> Aparelhos,
+        int? LimiteAparelhos,
+        bool PodeConectar);
+
+    public sealed record Plano(
+        string Codigo,
+        string? Fim,
+        string? Canal);
+
+    public sealed record Aparelho(
+        string Id,
+        string Nome,
+        string Plataforma,
+        string? UltimoUsoEm);
+
+    public sealed record AparelhoCriadoRedePropria(
+        string Id);
+
     public sealed record ConfiguracaoDoTunel(
         string Conteudo,
         string Nome);
