@@ -455,7 +455,7 @@ public sealed class Sessao : INotifyPropertyChanged
         }
         else
         {
-            publica = Tunel.Tunel.NovoPar().Item2;
+            (chave, publica) = Tunel.Tunel.NovoPar();
             Cofre.Guardar("chave-do-aparelho", chave);
         }
 
