@@ -10,12 +10,32 @@ namespace FenleLia.Servicos;
 public static class Avisos
 {
     private static bool _registrado;
+    private static bool _ouvindo;
     public static bool Ligar()
     {
         if (_registrado)
             return true;
         try
         {
+            // The handler goes on before Register, as the Windows App SDK requires for clicks to
+            // reach this process, and only once, since Ligar may run again after Desligar.
+            if (!_ouvindo)
+            {
+                AppNotificationManager.Default.NotificationInvoked += async (_, args) =>
+                {
+                    if (!args.Arguments.TryGetValue("acao", out var acao) || acao != "reconectar")
+                        return;
+                    try
+                    {
+                        await Sessao.Atual.Conectar();
+                    }
+                    catch (Exception erro)
+                    {
+                        Panes.Registrar("aviso-reconectar", erro);
+                    }
+                };
+                _ouvindo = true;
+            }
             // If registration throws, the flag stays false and every later Mostrar returns false
             // without trying to show anything.
             AppNotificationManager.Default.Register();
