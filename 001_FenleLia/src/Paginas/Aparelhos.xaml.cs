@@ -1,4 +1,4 @@
-using FenleLia.Servicos.Idioma;
+using static FenleLia.Servicos.Idioma;
 using Microsoft.UI.Xaml;
 
 namespace FenleLia.Paginas;

@@ -171,18 +171,18 @@ namespace FenleLia.Paginas
                     return;
                 }
 
-                PintarVersao("Procurando…");
+                PintarVersao(T.Procurando);
                 var b = await FenleLia.Servicos.Atualizacao.Procurar();
-                if (b.Resultado == FenleLia.Servicos.ResultadoDaBusca.EmDia)
+                if (b.Resultado == FenleLia.Servicos.ResultadoDaBusca.Atualizado)
                     PintarVersao(string.Format(T.EmDia,FenleLia.Servicos.Atualizacao.Atual.ToString(3)));
                 else if (b.Resultado == FenleLia.Servicos.ResultadoDaBusca.HaVersaoNova)
                 {
                     _versaoNova = b.Nova;
                     PintarVersao(string.Format(T.VersaoDisponivel, b.Nova.Numero.ToString(3)));
                 }
-                else PintarVersao("Não consegui verificar agora. Tente mais tarde.");
+                else PintarVersao(T.NaoConseguiVerificar);
             }
-            catch (Exception c) { FenleLia.Servicos.Panes.Registrar("atualizar-app", c); PintarVersao("Não consegui verificar agora. Tente mais tarde.");}
+            catch (Exception c) { FenleLia.Servicos.Panes.Registrar("atualizar-app", c); PintarVersao(T.NaoConseguiVerificar);}
             finally { BotaoVersao.IsEnabled = true; }
         }
 
