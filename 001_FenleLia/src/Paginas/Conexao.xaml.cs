@@ -241,7 +241,7 @@ namespace FenleLia.Paginas
         private async void AoLigarOuDesligar(object sender, RoutedEventArgs e)
         {
             // Não pode ser <c>async void</c> sem <c>try</c>: uma exceção <b>derrubaria</b> o app, e <b>sem registro</b>.
-            // <b>Ligar e desligar</b> a partir da bandeja tem o mesmo tratamento, no <c>JanelaPrincipal</c>.
+            // <b>Ligar e desligar</b> a partir da bandeja tem o mesmo tratamento, na <c>Bandeja</c>.
             try
             {
                 // The state is read when the click arrives; the button is hidden while Mudando, so
