@@ -1,10 +1,14 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 
 namespace FenleLia.Testes;
 
 /// <summary>
 /// Runs before any test: the profile folder (LocalApplicationData, read from XDG_DATA_HOME here)
-/// goes to a temporary folder, so no test writes into the real profile.
+/// goes to a temporary folder, so no test writes into the real profile. FENLELIA_API and
+/// FENLELIA_ATUALIZACAO point at free loopback ports for the whole run (Api and Atualizacao read
+/// them once), where ApiFalsaNoAr serves.
 /// </summary>
 internal static class Ambiente
 {
@@ -15,5 +19,10 @@ internal static class Ambiente
     {
         Directory.CreateDirectory(Pasta);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Pasta);
+        TcpListener api = new(IPAddress.Loopback, 0), site = new(IPAddress.Loopback, 0);
+        api.Start(); site.Start();
+        Environment.SetEnvironmentVariable("FENLELIA_API", $"http://127.0.0.1:{((IPEndPoint)api.LocalEndpoint).Port}");
+        Environment.SetEnvironmentVariable("FENLELIA_ATUALIZACAO", $"http://127.0.0.1:{((IPEndPoint)site.LocalEndpoint).Port}/windows/versao.json");
+        api.Stop(); site.Stop();
     }
 }

@@ -23,7 +23,7 @@ public static class Api
     /// A single shared client serves every call, so the 30-second timeout applies to each request,
     /// including the login and configuration calls.
     /// </summary>
-    private static readonly HttpClient Http = new() { BaseAddress = new Uri("https://api.vpn-servico.example"), Timeout = TimeSpan.FromSeconds(30) };
+    private static readonly HttpClient Http = new() { BaseAddress = new Uri(Environment.GetEnvironmentVariable("FENLELIA_API") ?? "https://api.vpn-servico.example"), Timeout = TimeSpan.FromSeconds(30) };
 
     /// <summary>
     /// Case-insensitive reading lets snake_case or lowercase JSON fields land on PascalCase

@@ -12,7 +12,7 @@ namespace FenleLia.Servicos;
 /// </summary>
 public static class Atualizacao
 {
-    private static readonly Uri EnderecoDoManifesto = new("https://www.fenlelia.example/windows/versao.json");
+    private static readonly Uri EnderecoDoManifesto = new(Environment.GetEnvironmentVariable("FENLELIA_ATUALIZACAO") ?? "https://www.fenlelia.example/windows/versao.json");
     public static Version Atual { get; } = typeof(Atualizacao).Assembly.GetName().Version ?? new Version(0, 0, 0);
 
     private const string DominioPermitido = "fenlelia.example";
