@@ -2,6 +2,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 
+// Tests share the profile folder, the tunnel's configuration file and Sessao.Atual: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FenleLia.Testes;
 
 /// <summary>
