@@ -11,7 +11,6 @@ namespace Tunnel
         public enum ScmAccessRights : uint
         {
             Connect = 0x0001,
-            CreateService = 0x0002,
             AllAccess = 0xF003F,
         }
 
@@ -19,9 +18,6 @@ namespace Tunnel
         public enum ServiceAccessRights : uint
         {
             QueryStatus = 0x0004,
-            Start = 0x0010,
-            Stop = 0x0020,
-            Delete = 0x10000,
             AllAccess = 0xF01FF,
         }
 
@@ -55,9 +51,6 @@ namespace Tunnel
         public enum ServiceState : uint
         {
             Stopped = 1,
-            StartPending = 2,
-            StopPending = 3,
-            Running = 4,
         }
 
         /// <summary>SERVICE_STATUS, passed by reference as an object.</summary>
