@@ -32,7 +32,8 @@ public class ApiTestes
         var (email, token) = await ApiFalsaNoAr.Entrar();
         var id = (await Api.CadastrarNaRedePropria(token, "Notebook", Chave())).Id;
         Assert.Equal(id, (await Api.CadastrarNaRedePropria(token, "Notebook", Chave(), id)).Id);
-        Assert.Equal(id, Assert.Single((await Api.ConsultarPainel(token)).Aparelhos).Id);
+        var aparelho = Assert.Single((await Api.ConsultarPainel(token)).Aparelhos);
+        Assert.Equal((id, "windows"), (aparelho.Id, aparelho.Plataforma));
 
         var erro = await Assert.ThrowsAsync<ErroDaApi>(() => Api.ConfiguracaoRedePropria(token, id, "br-ssa"));
         Assert.Equal(("sem_assinatura", T.ContaSemAssinatura), (erro.Codigo, erro.Message));

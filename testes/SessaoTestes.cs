@@ -146,6 +146,10 @@ public class SessaoTestes
             Assert.Equal(EstadoConexao.Desprotegido, S.Estado);
             Assert.Equal(1, quedas);
             Assert.Equal(0, trafego.Recebido);
+            // The tunnel coming back up is read again.
+            await ConferirComOServico(new EstadoDoTunel(true, "fenlelia", 5_000, 0, DateTimeOffset.UtcNow));
+            Assert.Equal(5_000, trafego.Recebido);
+            await ConferirComOServico(new EstadoDoTunel(false, null, 0, 0, null));
 
             // With no service on the pipe the message goes up once.
             S.Recado = null;

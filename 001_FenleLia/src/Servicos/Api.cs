@@ -15,7 +15,7 @@ public sealed class ErroDaApi(string codigo, string mensagem) : Exception(mensag
 /// <summary>O aparelho falando com a API.</summary>
 public static class Api
 {
-    private const string Plataforma = "macos";
+    private const string Plataforma = "windows";
 
     private static Textos Textos => Idioma.Textos;
 

@@ -94,6 +94,7 @@ public sealed class Bandeja : IDisposable
             if (desenho != null)
             {
                 _icone.Icon = desenho;
+                _desenhoNoAr?.Dispose();
                 _desenhoNoAr = desenho;
                 _arquivoNoAr = nome;
             }
@@ -115,11 +116,11 @@ public sealed class Bandeja : IDisposable
                 .OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Themes\Personalize");
             // Only an explicit 0 means a dark taskbar, so the "claro" icons are drawn for it; a
             // missing key or value uses "escuro".
-            return (chave?.GetValue("SystemUsesLightTheme") is int e && e == 0) ? "escuro" : "claro";
+            return (chave?.GetValue("SystemUsesLightTheme") is int e && e == 0) ? "claro" : "escuro";
         }
         catch
         {
-            return "claro";
+            return "escuro";
         }
     }
     private static Icon? Carregar(string nome)
@@ -154,6 +155,7 @@ public sealed class Bandeja : IDisposable
         // Notifications are unregistered here because the tray's lifetime is the app's lifetime.
         Avisos.Desligar();
         _icone.Dispose();
+        _desenhoNoAr?.Dispose();
     }
     private sealed class Acao(Action fazer) : ICommand
     {

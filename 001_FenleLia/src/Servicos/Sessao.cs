@@ -158,6 +158,7 @@ public sealed class Sessao : INotifyPropertyChanged
         _planoConhecido = false;
         Local = null;
         Paises = new();
+        Avisar(nameof(Paises));
         _token = null;
         Painel = null;
         Avisar(nameof(Entrou));

@@ -93,9 +93,9 @@ public sealed class Trafego : INotifyPropertyChanged
     /// </summary>
     private void Ler(EstadoDoTunel? e)
     {
-        // A missing or downed tunnel stops everything: Parar unsubscribes and zeroes, so readings
-        // stay off until Comecar runs again, even when reached from inside Comecar.
-        if (e is null || !e.NoAr) { Parar(); return; }
+        // A missing or downed tunnel zeroes the numbers; the subscription stays, so the tunnel
+        // coming up later is read again.
+        if (e is null || !e.NoAr) { Zerar(); return; }
 
         var agora = DateTimeOffset.UtcNow;
         Recebido = e.Recebido;
