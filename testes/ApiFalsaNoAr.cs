@@ -43,6 +43,9 @@ public static class ApiFalsaNoAr
     /// <summary>Billing's part: the account gets a plan.</summary>
     public static void DarPlano(string email) => Loja.DarPlano(email);
 
+    /// <summary>The public keys that this account's devices registered.</summary>
+    public static string[] ChavesPublicas(string email) => Loja.ChavesPublicas(email);
+
     /// <summary>The next request to the API gets this status, as from a failing proxy.</summary>
     public static void FalharUmaVez(int status) { Garantir(); _falha = status; }
 

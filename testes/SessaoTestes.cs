@@ -107,18 +107,42 @@ public class SessaoTestes
         Assert.Equal(new DependenciaDoTunelAusente("wireguard.dll").Message, S.Recado);
     }
 
-    /// <summary>Answers one Conferir on the pipe as Gestor does, and gives the request line.</summary>
-    private static async Task<string?> ConferirComOServico(EstadoDoTunel estado)
+    [Fact]
+    public async Task ConectarComAChaveGuardadaCadastraAMetadePublicaDela()
+    {
+        var email = await Entrar();
+        // RFC 7748's first X25519 pair.
+        var privada = Convert.ToBase64String(Convert.FromHexString("77076d0a7318a57d3c16c17251b26645df4c2f87ebc0992ab177fba51db92c2a"));
+        Cofre.Guardar("chave-do-aparelho", privada);
+
+        var conectar = S.Conectar();
+        Assert.Equal(Ponte.Montar("1", "ESTADO"), await ResponderComoOServico(new EstadoDoTunel(false, null, 0, 0, null)));
+        var pedido = ResponderComoOServico(new EstadoDoTunel(true, "fenlelia", 0, 0, DateTimeOffset.UtcNow));
+        await conectar;
+        Assert.Equal(EstadoConexao.Protegido, S.Estado);
+        Assert.Equal(Ponte.Montar("1", "CONECTAR", Cofre.Ler("sessao")!, Cofre.Ler("aparelho")!, privada, S.Local!.Id), await pedido);
+        Assert.Equal([Convert.ToBase64String(Convert.FromHexString("8520f0098930a754748b7ddcb43ef75a0dbf3a0d26381af4eba4a98eaa9b4e6a"))], ApiFalsaNoAr.ChavesPublicas(email));
+        await ConferirComOServico(new EstadoDoTunel(false, null, 0, 0, null));
+    }
+
+    /// <summary>Answers one request on the pipe as Gestor does, and gives the request line.</summary>
+    private static async Task<string?> ResponderComoOServico(EstadoDoTunel estado)
     {
         using var canal = new NamedPipeServerStream(Ponte.Nome, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-        var conferir = S.Conferir();
         await canal.WaitForConnectionAsync();
         using var ler = new StreamReader(canal, leaveOpen: true);
         var pedido = await ler.ReadLineAsync();
         using (var escrever = new StreamWriter(canal, leaveOpen: true) { AutoFlush = true })
             await escrever.WriteLineAsync(Ponte.EscreverEstado(estado));
-        await conferir;
         return pedido;
+    }
+
+    /// <summary>Answers one Conferir on the pipe as Gestor does, and gives the request line.</summary>
+    private static async Task<string?> ConferirComOServico(EstadoDoTunel estado)
+    {
+        var responder = ResponderComoOServico(estado);
+        await S.Conferir();
+        return await responder;
     }
 
     [Fact]

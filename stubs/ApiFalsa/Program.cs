@@ -121,6 +121,9 @@ public sealed class Loja
     /// <summary>Billing's part, for tests only: the account (made if new) gets a plan.</summary>
     public void DarPlano(string email, string codigo = "anual") { lock (this) DaConta(email).Plano = new(codigo, DateTimeOffset.UtcNow.AddYears(1).ToString("o"), "teste"); }
 
+    /// <summary>For tests: the public keys that the account's devices registered.</summary>
+    public string[] ChavesPublicas(string email) { lock (this) return _contas.TryGetValue(email, out var c) ? [.. c.Aparelhos.Select(a => a.ChavePublica)] : []; }
+
     internal Conta? ContaDoToken(string token) { lock (this) return _tokens.GetValueOrDefault(token); }
     internal string NovoEndereco() { var n = ++_enderecos; return $"10.66.{n / 254}.{n % 254 + 1}/32"; }
     private Conta DaConta(string email) => _contas.TryGetValue(email, out var c) ? c : _contas[email] = new Conta { Email = email };

@@ -456,7 +456,7 @@ public sealed class Sessao : INotifyPropertyChanged
         }
         else
         {
-            (chave, publica) = Tunel.Tunel.NovoPar();
+            publica = Tunel.Tunel.ChavePublica(chave);
             Cofre.Guardar("chave-do-aparelho", chave);
         }
 

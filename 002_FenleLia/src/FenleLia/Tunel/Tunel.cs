@@ -246,4 +246,11 @@ public static class Tunel
     var par = Tunnel.Keypair.Generate();
     return (par.Private, par.Public);
   }
+
+  /// <summary>
+  /// A metade pública de uma chave privada guardada (X25519), sem as bibliotecas nativas.
+  /// </summary>
+  public static string ChavePublica(string chavePrivada) => Convert.ToBase64String(
+    new Org.BouncyCastle.Crypto.Parameters.X25519PrivateKeyParameters(
+      Convert.FromBase64String(chavePrivada)).GeneratePublicKey().GetEncoded());
 }
