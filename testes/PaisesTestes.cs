@@ -48,7 +48,7 @@ public class PaisesTestes
     [Fact]
     public void CadaBandeiraTemSeuArquivo()
     {
-        var pasta = Path.Combine(Path.GetDirectoryName(Aqui())!, "..", "001_FenleLia", "src", "Assets", "bandeiras");
+        var pasta = Path.Combine(Path.GetDirectoryName(Aqui())!, "..", "src", "FenleLia", "Assets", "bandeiras");
         var letras = Enumerable.Range('A', 26).Select(c => (char)c).ToList();
         var apontadas = letras.SelectMany(a => letras.Select(b => Paises.Bandeira($"{a}{b}")))
             .OfType<Uri>().Select(u => Path.GetFileName(u.AbsolutePath)).Order();
