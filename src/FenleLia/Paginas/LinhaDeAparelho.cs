@@ -4,7 +4,7 @@ using Microsoft.UI.Xaml;
 namespace FenleLia.Paginas;
 
 /// <summary>
-/// Uma linha da página "Aparelhos".
+/// Uma linha da lista de aparelhos da página Conta.
 /// </summary>
 public sealed class LinhaDeAparelho
 {
