@@ -94,9 +94,9 @@ public static class Program
             _arquivoDaProva = "prova-conexao.txt";
             try { File.Delete(CaminhoDaProva()); } catch { }
 
-            var tok = Servicos.Cofre.Ler("sessao");
-            var dev = Servicos.Cofre.Ler("aparelho");
-            var key = Servicos.Cofre.Ler("chave-do-aparelho");
+            var tok = Servicos.Cofre.Ler(Servicos.Cofre.Token);
+            var dev = Servicos.Cofre.Ler(Servicos.Cofre.AparelhoId);
+            var key = Servicos.Cofre.Ler(Servicos.Cofre.ChavePrivada);
             // An explicit server id in args[1] takes precedence over the one read from storage.
             var serv = args.Length >= 2 ? args[1] : ServidorDoCofre();
             // Stops before any API call if a credential or server is missing. Each flag shows

@@ -99,7 +99,7 @@ public static class Atualizacao
     private static bool EhNosso(Uri u)
         => u.Scheme == Uri.UriSchemeHttps
            && (u.Host.Equals(DominioPermitido, StringComparison.OrdinalIgnoreCase)
-               || u.Host.EndsWith(".fenlelia.example", StringComparison.OrdinalIgnoreCase));
+               || u.Host.EndsWith("." + DominioPermitido, StringComparison.OrdinalIgnoreCase));
 
     private static async Task<bool> Confere(string caminho, string esperado)
     {

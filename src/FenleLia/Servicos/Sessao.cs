@@ -26,7 +26,7 @@ public sealed class Sessao : INotifyPropertyChanged
 
     public bool Entrou => _token != null;
 
-    public static bool TemSessaoGuardada => Cofre.Ler("sessao") != null;
+    public static bool TemSessaoGuardada => Cofre.Ler(Cofre.Token) != null;
     public Painel? Painel
     {
         get => _painel;
@@ -85,7 +85,7 @@ public sealed class Sessao : INotifyPropertyChanged
     {
         // _token is set before any API call, so the account counts as signed in even when the
         // calls below fail.
-        _token = Cofre.Ler("sessao");
+        _token = Cofre.Ler(Cofre.Token);
         if (_token is null)
             return false;
 
@@ -128,7 +128,7 @@ public sealed class Sessao : INotifyPropertyChanged
     {
         _token = await Api.Entrar(email, codigo);
         // Stored right away so the next launch can reopen this account through Retomar.
-        Cofre.Guardar("sessao", _token);
+        Cofre.Guardar(Cofre.Token, _token);
         Painel = await Api.ConsultarPainel(_token);
         await CarregarServidores();
         Avisar(nameof(Entrou));
@@ -149,9 +149,9 @@ public sealed class Sessao : INotifyPropertyChanged
 
         // Every stored key goes, the plan flag included, so the next account does not inherit a
         // paid state.
-        Cofre.Apagar("sessao");
-        Cofre.Apagar("chave-do-aparelho");
-        Cofre.Apagar("aparelho");
+        Cofre.Apagar(Cofre.Token);
+        Cofre.Apagar(Cofre.ChavePrivada);
+        Cofre.Apagar(Cofre.AparelhoId);
         Cofre.Apagar(ChaveLocal);
         Cofre.Apagar(ChaveServidores);
         Cofre.Apagar(ChavePlano);
@@ -181,7 +181,7 @@ public sealed class Sessao : INotifyPropertyChanged
     public string? EsteAparelho(IEnumerable<Aparelho>? aparelhos)
     {
         // The stored id wins even when it is not in the list passed in.
-        if (Cofre.Ler("aparelho") is string combinado)
+        if (Cofre.Ler(Cofre.AparelhoId) is string combinado)
             return combinado;
 
         string nome = Environment.MachineName;
@@ -191,7 +191,7 @@ public sealed class Sessao : INotifyPropertyChanged
         if (aquele is null)
             return null;
 
-        Cofre.Guardar("aparelho", aquele.Id);
+        Cofre.Guardar(Cofre.AparelhoId, aquele.Id);
         return aquele.Id;
     }
 
@@ -436,8 +436,8 @@ public sealed class Sessao : INotifyPropertyChanged
         if (_token is null)
             throw new ErroDaApi("nao_autenticado", "Entre na sua conta primeiro.");
 
-        string? chave = Cofre.Ler("chave-do-aparelho");
-        string? idSalvo = Cofre.Ler("aparelho");
+        string? chave = Cofre.Ler(Cofre.ChavePrivada);
+        string? idSalvo = Cofre.Ler(Cofre.AparelhoId);
         // With no panel loaded, the stored id is taken as still valid.
         bool aindaExiste = Painel?.Aparelhos?.Any(a => a.Id == idSalvo) ?? true;
 
@@ -452,19 +452,19 @@ public sealed class Sessao : INotifyPropertyChanged
         if (chave == null)
         {
             (chave, publica) = Tunel.Tunel.NovoPar();
-            Cofre.Guardar("chave-do-aparelho", chave);
+            Cofre.Guardar(Cofre.ChavePrivada, chave);
         }
         else
         {
             publica = Tunel.Tunel.ChavePublica(chave);
-            Cofre.Guardar("chave-do-aparelho", chave);
+            Cofre.Guardar(Cofre.ChavePrivada, chave);
         }
 
         string nome = Environment.MachineName;
         AparelhoCriadoRedePropria aparelho =
             await Api.CadastrarNaRedePropria(_token, nome, publica, idSalvo);
         // The new id replaces the stored one, so the next call returns early.
-        Cofre.Guardar("aparelho", aparelho.Id);
+        Cofre.Guardar(Cofre.AparelhoId, aparelho.Id);
         return aparelho.Id;
     }
 
@@ -494,7 +494,7 @@ public sealed class Sessao : INotifyPropertyChanged
         try
         {
             string aparelho = await GarantirAparelho();
-            string chave = Cofre.Ler("chave-do-aparelho")
+            string chave = Cofre.Ler(Cofre.ChavePrivada)
                 ?? throw new ErroDaApi("sem_chave", "A chave deste computador não foi encontrada.");
 
             RespostaDoServico r = await Servico.Conectar(_token, aparelho, chave, Local.Id);

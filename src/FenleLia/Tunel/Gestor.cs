@@ -230,7 +230,7 @@ public static class Gestor
     static void Atender(Func<string[], EstadoDoTunel> conectar)
     {
         using NamedPipeServerStream pipe = NamedPipeServerStreamAcl.Create(
-            "fenlelia-tunel",
+            Ponte.Nome,
             PipeDirection.InOut,
             1,
             PipeTransmissionMode.Byte,
@@ -254,7 +254,7 @@ public static class Gestor
         string[] partes = Ponte.Separar(pedido);
         // The first field is the protocol version, so anything other than "1", or fewer than two
         // fields, gets an ERRO reply instead of being dispatched.
-        if (partes.Length < 2 || partes[0] != "1")
+        if (partes.Length < 2 || partes[0] != Ponte.Versao)
         {
             escrita.WriteLine(Ponte.Montar("ERRO", "Versão do FenleLia diferente da do serviço. Reinicie o computador."));
             return;

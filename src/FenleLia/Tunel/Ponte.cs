@@ -87,7 +87,7 @@ public static class Ponte
       // Wire format: the first field is "1", then the command, then each argument, all separated
       // by tabs.
       gravar.WriteLine(Montar(
-        new[] { "1", comando }.Concat(argumentos).ToArray()));
+        new[] { Versao, comando }.Concat(argumentos).ToArray()));
 
       // Only the wait for the reply is bounded by `prazo`; connecting has its own five-second
       // limit.
@@ -142,7 +142,7 @@ public static class Ponte
     DateTimeOffset? handshake = DateTimeOffset.TryParse(partes[4], out var h)
       ? h : null;
     return new EstadoDoTunel(noAr,
-      noAr ? "fenlelia" : null, recebido, enviado, handshake);
+      noAr ? Tunel.Nome : null, recebido, enviado, handshake);
   }
 
   /// <summary>

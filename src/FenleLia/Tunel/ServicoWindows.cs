@@ -15,7 +15,7 @@ public sealed class ServicoWindows : ServiceBase
 
   public ServicoWindows(Func<string[], EstadoDoTunel> conectar)
   {
-    ServiceName = "FenleLiaTunel";
+    ServiceName = Gestor.Nome;
     CanStop = true;
     CanPauseAndContinue = false;
     CanShutdown = true;
