@@ -34,11 +34,11 @@ public static class Program
         if (args.Length >= 1 && (args[0] == "/instalar-servico" || args[0] == "/remover-servico"))
         {
             AnexarConsole();
-            var emitir = args[0] == "/instalar-servico";
+            var instalar = args[0] == "/instalar-servico";
             try
             {
-                if (emitir) Gestor.Instalar(); else Gestor.Desinstalar();
-                Console.WriteLine(emitir ? "servico instalado e iniciado" : "servico removido");
+                if (instalar) Gestor.Instalar(); else Gestor.Desinstalar();
+                Console.WriteLine(instalar ? "servico instalado e iniciado" : "servico removido");
             }
             catch (Exception erro)
             {
@@ -94,35 +94,35 @@ public static class Program
             _arquivoDaProva = "prova-conexao.txt";
             try { File.Delete(CaminhoDaProva()); } catch { }
 
-            var tok = Servicos.Cofre.Ler(Servicos.Cofre.Token);
-            var dev = Servicos.Cofre.Ler(Servicos.Cofre.AparelhoId);
-            var key = Servicos.Cofre.Ler(Servicos.Cofre.ChavePrivada);
+            var token = Servicos.Cofre.Ler(Servicos.Cofre.Token);
+            var aparelho = Servicos.Cofre.Ler(Servicos.Cofre.AparelhoId);
+            var chave = Servicos.Cofre.Ler(Servicos.Cofre.ChavePrivada);
             // An explicit server id in args[1] takes precedence over the one read from storage.
-            var serv = args.Length >= 2 ? args[1] : ServidorDoCofre();
+            var servidor = args.Length >= 2 ? args[1] : ServidorDoCofre();
             // Stops before any API call if a credential or server is missing. Each flag shows
             // which one was absent, and a missing server asks for the id.
-            if (tok is null || dev is null || key is null || serv is null)
-            { Anotar("faltou: token=" + (tok is not null) + " aparelho=" + (dev is not null) + " chave=" + (key is not null) + " servidor=" + (serv ?? "(passe o id)")); return; }
+            if (token is null || aparelho is null || chave is null || servidor is null)
+            { Anotar("faltou: token=" + (token is not null) + " aparelho=" + (aparelho is not null) + " chave=" + (chave is not null) + " servidor=" + (servidor ?? "(passe o id)")); return; }
 
             // Queries the dashboard twice so the second timing can be compared with the first,
             // cold call. A failure is logged with its elapsed time and does not stop the remaining
             // steps.
             foreach (var (rotulo, acao) in new (string, Func<Task>)[]
             {
-                ("painel",      () => Servicos.Api.ConsultarPainel(tok)),
-                ("servidores",  () => Servicos.Api.Servidores(tok)),
-                ("painel de novo", () => Servicos.Api.ConsultarPainel(tok)),
+                ("painel",      () => Servicos.Api.ConsultarPainel(token)),
+                ("servidores",  () => Servicos.Api.Servidores(token)),
+                ("painel de novo", () => Servicos.Api.ConsultarPainel(token)),
                 })
             {
-                var r = System.Diagnostics.Stopwatch.StartNew();
-                try { acao().GetAwaiter().GetResult(); Anotar($"api {rotulo}: {r.Elapsed.TotalSeconds:N2}s"); }
-                catch (Exception a) { Anotar($"api {rotulo}: falhou em {r.Elapsed.TotalSeconds:N2}s ({a.GetType().Name})"); }
+                var relogio = System.Diagnostics.Stopwatch.StartNew();
+                try { acao().GetAwaiter().GetResult(); Anotar($"api {rotulo}: {relogio.Elapsed.TotalSeconds:N2}s"); }
+                catch (Exception erro) { Anotar($"api {rotulo}: falhou em {relogio.Elapsed.TotalSeconds:N2}s ({erro.GetType().Name})"); }
             }
 
-            var w = System.Diagnostics.Stopwatch.StartNew();
-            var resposta = Ponte.Pedir(Ponte.PrazoDeConexao, "CONECTAR", tok, dev, key, serv);
-            w.Stop();
-            Anotar($"conectar levou {w.Elapsed.TotalSeconds:N1}s");
+            var relogioDoConectar = System.Diagnostics.Stopwatch.StartNew();
+            var resposta = Ponte.Pedir(Ponte.PrazoDeConexao, "CONECTAR", token, aparelho, chave, servidor);
+            relogioDoConectar.Stop();
+            Anotar($"conectar levou {relogioDoConectar.Elapsed.TotalSeconds:N1}s");
             // Time is formatted as HH:mm:ss. A null handshake prints "nenhum".
             Anotar(resposta.Ok ? $"servico respondeu: noAr={resposta.Estado?.NoAr} handshake={resposta.Estado?.UltimoHandshake?.ToString("HH:mm:ss") ?? "nenhum"}" : $"servico recusou: {resposta.Erro}");
             return;
@@ -233,7 +233,7 @@ public static class Program
             var local = Servicos.Cofre.Ler("local");
             // A stored "local" takes precedence over the list. If that value deserializes to null,
             // the list is used instead.
-            if (local is not null && System.Text.Json.JsonSerializer.Deserialize<Servicos.Servidor>(local) is { } de) return de.Id;
+            if (local is not null && System.Text.Json.JsonSerializer.Deserialize<Servicos.Servidor>(local) is { } escolhido) return escolhido.Id;
             var guardado = Servicos.Cofre.Ler("servidores");
             if (guardado is null) return null;
             var lista = System.Text.Json.JsonSerializer.Deserialize<Servicos.ListaDeServidores>(guardado);

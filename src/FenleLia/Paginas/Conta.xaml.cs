@@ -172,17 +172,17 @@ namespace FenleLia.Paginas
                 }
 
                 PintarVersao(T.Procurando);
-                var b = await FenleLia.Servicos.Atualizacao.Procurar();
-                if (b.Resultado == FenleLia.Servicos.ResultadoDaBusca.Atualizado)
+                var busca = await FenleLia.Servicos.Atualizacao.Procurar();
+                if (busca.Resultado == FenleLia.Servicos.ResultadoDaBusca.Atualizado)
                     PintarVersao(string.Format(T.EmDia,FenleLia.Servicos.Atualizacao.Atual.ToString(3)));
-                else if (b.Resultado == FenleLia.Servicos.ResultadoDaBusca.HaVersaoNova)
+                else if (busca.Resultado == FenleLia.Servicos.ResultadoDaBusca.HaVersaoNova)
                 {
-                    _versaoNova = b.Nova;
-                    PintarVersao(string.Format(T.VersaoDisponivel, b.Nova.Numero.ToString(3)));
+                    _versaoNova = busca.Nova;
+                    PintarVersao(string.Format(T.VersaoDisponivel, busca.Nova.Numero.ToString(3)));
                 }
                 else PintarVersao(T.NaoConseguiVerificar);
             }
-            catch (Exception c) { FenleLia.Servicos.Panes.Registrar("atualizar-app", c); PintarVersao(T.NaoConseguiVerificar);}
+            catch (Exception erro) { FenleLia.Servicos.Panes.Registrar("atualizar-app", erro); PintarVersao(T.NaoConseguiVerificar);}
             finally { BotaoVersao.IsEnabled = true; }
         }
 

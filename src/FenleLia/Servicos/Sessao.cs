@@ -229,8 +229,8 @@ public sealed class Sessao : INotifyPropertyChanged
         if (Local != null)
         {
             // If the chosen id is gone from the fresh list, the old Local object stays as it was.
-            Servidor? q = Paises.SelectMany(p => p.Cidades).FirstOrDefault(x => x.Id == Local.Id);
-            if (q != null) Local = q;
+            Servidor? atualizado = Paises.SelectMany(p => p.Cidades).FirstOrDefault(x => x.Id == Local.Id);
+            if (atualizado != null) Local = atualizado;
         }
         else
         {
@@ -422,10 +422,10 @@ public sealed class Sessao : INotifyPropertyChanged
 
         // A proteção caiu sozinha. Quem desliga pelo botão passa por
         // Desconectar, que já põe Desprotegida antes de chegar aqui.
-        bool cambota = Estado == EstadoConexao.Protegido && novo == EstadoConexao.Desprotegido;
+        bool caiuSozinha = Estado == EstadoConexao.Protegido && novo == EstadoConexao.Desprotegido;
 
         Estado = novo;
-        if (cambota)
+        if (caiuSozinha)
             ProtecaoCaiu?.Invoke();
     }
 

@@ -85,13 +85,13 @@ public static class Gestor
 
                 // Only these accounts may hold write rights, and the first allow rule with write
                 // rights for any other account marks the path as writable by anyone.
-                bool conta =
+                bool contaPermitida =
                     sid.IsWellKnown(System.Security.Principal.WellKnownSidType.BuiltinAdministratorsSid)
                     || sid.IsWellKnown(System.Security.Principal.WellKnownSidType.LocalSystemSid)
                     || sid.Value switch { "S-1-3-0" or "S-1-3-1" => true, _ => false }
                     || sid.Value == "S-1-5-80-956008885-3418522649-1831038044-1853292631-2271478464";   // NT SERVICE\TrustedInstaller
 
-                if (!conta) return true;
+                if (!contaPermitida) return true;
             }
             return false;
         }
