@@ -79,7 +79,7 @@ public static class Program
 
             Anotar($"versao que o app le de si: {Servicos.Atualizacao.Atual}");
 
-            var relogio = System.Diagnostics.Stopwatch.StartNew();
+            var relogio = Stopwatch.StartNew();
             var busca = Servicos.Atualizacao.Procurar().GetAwaiter().GetResult();
             relogio.Stop();
             Anotar($"resultado: {busca.Resultado} em {relogio.Elapsed.TotalSeconds:N2}s");
@@ -114,12 +114,12 @@ public static class Program
                 ("painel de novo", () => Servicos.Api.ConsultarPainel(token)),
                 })
             {
-                var relogio = System.Diagnostics.Stopwatch.StartNew();
+                var relogio = Stopwatch.StartNew();
                 try { acao().GetAwaiter().GetResult(); Anotar($"api {rotulo}: {relogio.Elapsed.TotalSeconds:N2}s"); }
                 catch (Exception erro) { Anotar($"api {rotulo}: falhou em {relogio.Elapsed.TotalSeconds:N2}s ({erro.GetType().Name})"); }
             }
 
-            var relogioDoConectar = System.Diagnostics.Stopwatch.StartNew();
+            var relogioDoConectar = Stopwatch.StartNew();
             var resposta = Ponte.Pedir(Ponte.PrazoDeConexao, "CONECTAR", token, aparelho, chave, servidor);
             relogioDoConectar.Stop();
             Anotar($"conectar levou {relogioDoConectar.Elapsed.TotalSeconds:N1}s");

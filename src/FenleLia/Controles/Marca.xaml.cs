@@ -23,5 +23,5 @@ namespace FenleLia.Controles
             // Loads the markup-defined children; without this call the control renders empty.
             this.InitializeComponent();
         }
-}
+    }
 }

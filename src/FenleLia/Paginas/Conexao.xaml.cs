@@ -70,7 +70,7 @@ namespace FenleLia.Paginas
 
         private void AoMudarSessao(object? _, PropertyChangedEventArgs e)
         {
-            // O que mudou não aparece: o túnel, que o Início desenha e o Segredo conta.
+            // O que mudou não aparece aqui: o túnel, que o Trafego conta.
             if (e.PropertyName == nameof(Servicos.Sessao.UltimoTunel))
                 return;
 

@@ -71,13 +71,12 @@ namespace FenleLia.Paginas
 
         private static string NomeDoPlano(string codigo)
         {
-            var c = codigo;
             // The Portuguese words are checked before the English ones. A code with none of the
             // four words shows the generic active-plan text.
-            return c.Contains("anual", StringComparison.OrdinalIgnoreCase) ? FenleLia.Servicos.Idioma.Textos.PlanoAnual :
-                c.Contains("mensal", StringComparison.OrdinalIgnoreCase) ? FenleLia.Servicos.Idioma.Textos.PlanoMensal :
-                c.Contains("year", StringComparison.OrdinalIgnoreCase) ? FenleLia.Servicos.Idioma.Textos.PlanoAnual :
-                c.Contains("month", StringComparison.OrdinalIgnoreCase) ? FenleLia.Servicos.Idioma.Textos.PlanoMensal :
+            return codigo.Contains("anual", StringComparison.OrdinalIgnoreCase) ? FenleLia.Servicos.Idioma.Textos.PlanoAnual :
+                codigo.Contains("mensal", StringComparison.OrdinalIgnoreCase) ? FenleLia.Servicos.Idioma.Textos.PlanoMensal :
+                codigo.Contains("year", StringComparison.OrdinalIgnoreCase) ? FenleLia.Servicos.Idioma.Textos.PlanoAnual :
+                codigo.Contains("month", StringComparison.OrdinalIgnoreCase) ? FenleLia.Servicos.Idioma.Textos.PlanoMensal :
                     FenleLia.Servicos.Idioma.Textos.AssinaturaAtiva;
         }
 

@@ -69,7 +69,7 @@ public static class Api
             }
             catch
             {
-                ;/* corpo que não é JSON (500 do proxy, por exemplo) cai no "erro genérico" pelo código HTTP, logo abaixo */
+                /* corpo que não é JSON (500 do proxy, por exemplo) cai no "erro genérico" pelo código HTTP, logo abaixo */
             }
 
             // The code stays stable for the caller to branch on, while the message is already

@@ -53,7 +53,7 @@ public static class Arranque
         }
         catch
         {
-            ;/* sem permissão no registro: fica como está */
+            /* sem permissão no registro: fica como está */
         }
     }
 
@@ -89,7 +89,7 @@ public static class Arranque
         }
         catch
         {
-            ;/* mesma tolerância do método acima */
+            /* mesma tolerância do método acima */
         }
     }
 

@@ -243,7 +243,7 @@ public static class Gestor
         // line before being disposed, and Rodar then creates a new one.
         pipe.WaitForConnection();
 
-        using StreamReader? leitura = new(pipe, new UTF8Encoding(false), true, -1, true);
+        using StreamReader leitura = new(pipe, new UTF8Encoding(false), true, -1, true);
         using StreamWriter  escrita  = new(pipe, new UTF8Encoding(false), -1, true) { AutoFlush = true };
 
         // Only the first line is read, and a client that closes without sending anything gets no
@@ -286,7 +286,6 @@ public static class Gestor
                     return Ponte.Montar("ERRO", $"Não conheço o pedido \"{partes[1]}\".");
             }
         }
-        catch (DependenciaDoTunelAusente ex) { return Ponte.Montar("ERRO", ex.Message); }
-        catch (Exception ex)                  { return Ponte.Montar("ERRO", ex.Message); }
+        catch (Exception ex) { return Ponte.Montar("ERRO", ex.Message); }
     }
 }

@@ -80,8 +80,7 @@ public static class Ponte
 
       // The streams leave the channel open, so only the `using` on the channel closes it.
       // AutoFlush sends the request line before the read starts waiting.
-      var escrever = new StreamWriter(canal, new UTF8Encoding(false), -1, true) { AutoFlush = true };
-      using var gravar = escrever;
+      using var gravar = new StreamWriter(canal, new UTF8Encoding(false), -1, true) { AutoFlush = true };
       using var ler = new StreamReader(canal, new UTF8Encoding(false), true, -1, true);
 
       // Wire format: the first field is "1", then the command, then each argument, all separated

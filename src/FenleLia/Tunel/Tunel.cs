@@ -29,7 +29,7 @@ public static class Tunel
     // Checks the libraries in order and reports the first one that fails to load.
     foreach (var biblioteca in Nativas)
       if (!NativeLibrary.TryLoad(biblioteca, typeof(Tunel).Assembly,
-            null, out var aberta))
+            null, out _))
         return biblioteca;
     return null;
   }
@@ -59,9 +59,8 @@ public static class Tunel
   /// </summary>
   public static void GravarConfiguracao(string conteudoSemChave, string chavePrivada)
   {
-    var conteudo = conteudoSemChave;
     // Sem BOM.
-    conteudo = conteudo.Replace("\uFEFF", "");
+    var conteudo = conteudoSemChave.Replace("\uFEFF", "");
     // The key is inserted only when no "PrivateKey" appears anywhere, and only after a literal
     // "[Interface]". Without that section the text is written unchanged and has no key. Replace
     // acts on every occurrence.
