@@ -1,7 +1,7 @@
 namespace FenleLia.Servicos;
 
 /// <summary>
-/// O que a página deve mostrar para um ID: a resposta da base e, se houver,
-/// a versão nova.
+/// O que a procura de atualização achou: o resultado e, se houver, a
+/// versão nova.
 /// </summary>
 public sealed record Busca(ResultadoDaBusca Resultado, VersaoNova? Nova = null);
